@@ -77,7 +77,7 @@ namespace Alvolia
         public bool NothingScanned => _sumUserPass == -1 && _sumBrowser == -1 && _sumProfile == -1 && _sumCookies == -1 && _sumLocalDocuments == -1;
         public bool NothingFound => (_sumUserPass + _sumBrowser + _sumProfile + _sumCookies + _sumLocalDocuments == 0);
 
-        public ScanReport() : this(Helper.DocumentsFolder + "\\report.txt")
+        public ScanReport() : this(Path.Combine(Helper.DocumentsFolder, "report.txt"))
         {
         }
 
