@@ -293,13 +293,13 @@ namespace Util.Browser
                         {
                             if (cts != null && cts.IsCancellationRequested)
                                 break;
-                            foreach (var statement in statements)
+                            for (var i = 0; i < statements.Length; i++)
                             {
-                                using (var command = new SQLiteCommand(statement, connection, transaction))
+                                using (var command = new SQLiteCommand(statements[i], connection, transaction))
                                 {
                                     bind(command, item);
                                     var rows = command.ExecuteNonQuery();
-                                    if (statement == statements.Last())
+                                    if (i == statements.Length - 1)
                                         removedInFile += rows;
                                 }
                             }
