@@ -57,7 +57,7 @@ namespace Alvolia
                 _internalToken = _internalTokenSource.Token;
                 // Links the caller's token with an internal one, so either the caller's
                 // cancellation or StopAnalyze stops the browser scan.
-                CancellationTokenSource source = CancellationTokenSource.CreateLinkedTokenSource(_internalToken, cts.Token);
+                using CancellationTokenSource source = CancellationTokenSource.CreateLinkedTokenSource(_internalToken, cts.Token);
                 result = Browser.GetCookies(ref Cookies, source);
 
                 foreach (var cookieInfo in Cookies)

@@ -68,7 +68,7 @@ namespace Alvolia
             {
                 _internalTokenSource = new CancellationTokenSource();
                 _internalToken = _internalTokenSource.Token;
-                CancellationTokenSource source = CancellationTokenSource.CreateLinkedTokenSource(_internalToken, cts.Token);
+                using CancellationTokenSource source = CancellationTokenSource.CreateLinkedTokenSource(_internalToken, cts.Token);
                 result = Browser.GetHistory(ref URLs, source);
 
                 foreach (var url in URLs)
@@ -235,7 +235,7 @@ namespace Alvolia
             {
                 _internalTokenSource = new CancellationTokenSource();
                 _internalToken = _internalTokenSource.Token;
-                CancellationTokenSource source = CancellationTokenSource.CreateLinkedTokenSource(_internalToken, cts.Token);
+                using CancellationTokenSource source = CancellationTokenSource.CreateLinkedTokenSource(_internalToken, cts.Token);
                 // The out argument replaces the Logins list itself, so a reference someone kept to
                 // the previous list is not updated.
                 result = Browser.GetLogins(out Logins, source);

@@ -2,7 +2,8 @@
  * Summary of the last scan: five category counts and the scan time, loaded from an AES-encrypted
  * text file when the object is built and rewritten by Save from a PrivacyEngine. -1 is the
  * starting value and the fallback for any missing or unreadable field. The string properties and
- * TotalSum show such counts as zero, and NothingScanned is true only when all five are -1.
+ * TotalSum show such counts as zero, NothingScanned is true only when all five are -1, and
+ * NothingFound only when some group was scanned and TotalSum is zero.
  */
 using System;
 using System.IO;
@@ -75,7 +76,7 @@ namespace Alvolia
         }
 
         public bool NothingScanned => _sumUserPass == -1 && _sumBrowser == -1 && _sumProfile == -1 && _sumCookies == -1 && _sumLocalDocuments == -1;
-        public bool NothingFound => (_sumUserPass + _sumBrowser + _sumProfile + _sumCookies + _sumLocalDocuments == 0);
+        public bool NothingFound => !NothingScanned && TotalSum == "0";
 
         public ScanReport() : this(Path.Combine(Helper.DocumentsFolder, "report.txt"))
         {

@@ -488,18 +488,16 @@ namespace Alvolia
                     return;
 
                 if (File.Exists(path))
-                {
                     DeleteSerializedFile(path);
 
-                    DESCryptoServiceProvider cryptic = Crypto.DesCryptoServiceProvider;
+                DESCryptoServiceProvider cryptic = Crypto.DesCryptoServiceProvider;
 
-                    using (Stream fStream = File.Open(path, FileMode.Create))
+                using (Stream fStream = File.Open(path, FileMode.Create))
+                {
+                    using (CryptoStream readStream = new CryptoStream(fStream, cryptic.CreateEncryptor(cryptic.Key, cryptic.IV), CryptoStreamMode.Write))
                     {
-                        using (CryptoStream readStream = new CryptoStream(fStream, cryptic.CreateEncryptor(cryptic.Key, cryptic.IV), CryptoStreamMode.Write))
-                        {
-                            BinaryFormatter formatter = new BinaryFormatter();
-                            formatter.Serialize(readStream, recordses);
-                        }
+                        BinaryFormatter formatter = new BinaryFormatter();
+                        formatter.Serialize(readStream, recordses);
                     }
                 }
             }

@@ -129,13 +129,13 @@ namespace Util
         private static string format = "yyyy-MM-dd";
         
         /// <summary>
-        /// Reads every row for name regardless of date, and the last row the reader returns decides
-        /// what happens. If that row is dated today it is updated, otherwise a new row dated today
-        /// is inserted. For example, if today's row holds 5 and counter is 3, the row becomes 8.
+        /// Reads every row for name regardless of date, and the latest dated row decides what
+        /// happens. If that row is dated today it is updated, otherwise a new row dated today is
+        /// inserted. For example, if today's row holds 5 and counter is 3, the row becomes 8.
         /// </summary>
         private static void InsertTracking(string name, int counter)
         {
-            SQLiteConnection m_dbConnection = new SQLiteConnection(SqliteConnectionString);
+            using SQLiteConnection m_dbConnection = new SQLiteConnection(SqliteConnectionString);
             m_dbConnection.Open();
 
             string dbName = String.Empty;
@@ -146,7 +146,7 @@ namespace Util
 
             DateTime date = DateTime.Now;
 
-            SQLiteCommand selectCommand = new SQLiteCommand("select name, counter, date from tracking where name = @name", m_dbConnection);
+            using SQLiteCommand selectCommand = new SQLiteCommand("select name, counter, date from tracking where name = @name", m_dbConnection);
             // A null name is stored and looked up as an empty string.
             selectCommand.Parameters.AddWithValue("@name", name ?? String.Empty);
             using (var dbReader = selectCommand.ExecuteReader())
@@ -154,6 +154,10 @@ namespace Util
 
                 while (dbReader.Read())
                 {
+                    // A row dated before the one kept, such as one added for a past day after
+                    // today's row, is passed over.
+                    if (dbReader.GetDateTime(2) < dbDate)
+                        continue;
                     dbName = dbReader.GetString(0);
                     dbCounter = dbReader.GetInt32(1);
                     dbDate = dbReader.GetDateTime(2);
@@ -168,7 +172,7 @@ namespace Util
 
                 // Matches the row by name and by date text formatted from the row just read. Every
                 // row with that name and day is set to the same new sum.
-                SQLiteCommand updateCommand = new SQLiteCommand("UPDATE tracking SET counter = @counter WHERE name = @name AND date = @date", m_dbConnection);
+                using SQLiteCommand updateCommand = new SQLiteCommand("UPDATE tracking SET counter = @counter WHERE name = @name AND date = @date", m_dbConnection);
                 updateCommand.Parameters.AddWithValue("@counter", countToInsert);
                 updateCommand.Parameters.AddWithValue("@name", name ?? String.Empty);
                 updateCommand.Parameters.AddWithValue("@date", dbDate.ToString(format));
@@ -176,7 +180,7 @@ namespace Util
             }
             else
             {
-                SQLiteCommand insertCommand = new SQLiteCommand("insert into tracking(name, counter, date) VALUES (@name, @counter, @date)", m_dbConnection);
+                using SQLiteCommand insertCommand = new SQLiteCommand("insert into tracking(name, counter, date) VALUES (@name, @counter, @date)", m_dbConnection);
                 insertCommand.Parameters.AddWithValue("@name", name ?? String.Empty);
                 insertCommand.Parameters.AddWithValue("@counter", counter);
                 // Uses the time captured at the start of the method, so the new row is dated the
@@ -195,14 +199,14 @@ namespace Util
         /// </summary>
         private static void InsertTracking(string name, int counter, DateTime date)
         {
-            SQLiteConnection m_dbConnection = new SQLiteConnection(SqliteConnectionString);
+            using SQLiteConnection m_dbConnection = new SQLiteConnection(SqliteConnectionString);
             m_dbConnection.Open();
 
             string dbName = String.Empty;
             int dbCounter = 0;
             string date_db = date.ToString(format);
 
-            SQLiteCommand selectCommand = new SQLiteCommand("select name, counter, date from tracking where name = @name AND date = @date", m_dbConnection);
+            using SQLiteCommand selectCommand = new SQLiteCommand("select name, counter, date from tracking where name = @name AND date = @date", m_dbConnection);
             selectCommand.Parameters.AddWithValue("@name", name ?? String.Empty);
             selectCommand.Parameters.AddWithValue("@date", date_db);
             using (var dbReader = selectCommand.ExecuteReader())
@@ -221,7 +225,7 @@ namespace Util
             {
                 int countToInsert = dbCounter + counter;
 
-                SQLiteCommand updateCommand = new SQLiteCommand("UPDATE tracking SET counter = @counter WHERE name = @name AND date = @date", m_dbConnection);
+                using SQLiteCommand updateCommand = new SQLiteCommand("UPDATE tracking SET counter = @counter WHERE name = @name AND date = @date", m_dbConnection);
                 updateCommand.Parameters.AddWithValue("@counter", countToInsert);
                 updateCommand.Parameters.AddWithValue("@name", name ?? String.Empty);
                 updateCommand.Parameters.AddWithValue("@date", date_db);
@@ -229,7 +233,7 @@ namespace Util
             }
             else
             {
-                SQLiteCommand insertCommand = new SQLiteCommand("insert into tracking(name, counter, date) VALUES (@name, @counter, @date)", m_dbConnection);
+                using SQLiteCommand insertCommand = new SQLiteCommand("insert into tracking(name, counter, date) VALUES (@name, @counter, @date)", m_dbConnection);
                 insertCommand.Parameters.AddWithValue("@name", name ?? String.Empty);
                 insertCommand.Parameters.AddWithValue("@counter", counter);
                 insertCommand.Parameters.AddWithValue("@date", date_db);
@@ -247,8 +251,8 @@ namespace Util
         /// <summary>
         /// Reads the first 16 bytes and looks for the text "SQLite format 3", which is the standard
         /// SQLite file header. In a shorter file, ReadByte returns -1, which becomes 255, so the
-        /// text is not found. A read error is logged and also yields false, and the callers then
-        /// recreate the file.
+        /// text is not found. A read error, such as a file locked by another process, is logged and
+        /// yields true, so the callers keep the file rather than recreate it.
         /// </summary>
         public static bool IsSqLiteDatabase(string pathToFile)
         {
@@ -270,6 +274,7 @@ namespace Util
                 catch (Exception ex)
                 {
                     Logger.Write(ex.Message, ex.StackTrace);
+                    result = true;
                 }
             }
             return result;

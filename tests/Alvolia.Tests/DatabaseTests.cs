@@ -19,18 +19,25 @@ namespace Alvolia.Tests
             Database.InsertIntoTracking("today", 3);
             Database.InsertIntoTracking("today", 4);
             var day = DateTime.Today.AddDays(-3);
+            Database.InsertIntoTracking("today", 1, day);
+            Database.InsertIntoTracking("today", 2);
+            Database.InsertIntoTracking("today", 6);
             Database.InsertIntoTracking("past", 2, day);
             Database.InsertIntoTracking("past", 5, day.AddHours(5));
             Database.InsertIntoTracking("other", 1, day);
 
-            Assert.Equal(7, Database.StaticDataShow["today"]);
+            Assert.Equal(15, Database.StaticDataShow["today"]);
             Assert.False(Database.StaticDataShow.ContainsKey("past"));
-            Assert.Equal(8, Database.AllTimesCounters[day]);
+            Assert.Equal(9, Database.AllTimesCounters[day]);
         }
 
         [Fact]
-        public void AFileThatIsNotSqliteIsReplacedByAFreshDatabase()
+        public void AFileThatIsNotSqliteIsReplacedByAFreshDatabaseButALockedOneIsKept()
         {
+            Database.InsertIntoTracking("kept", 2);
+            using (new FileStream(Database.DatabaseName, FileMode.Open, FileAccess.Read, FileShare.None))
+                Assert.Equal(2, Database.StaticDataShow["kept"]);
+
             File.WriteAllText(Database.DatabaseName, "not a database");
             Assert.Empty(Database.AllTimesCounters);
             Assert.True(Database.IsSqLiteDatabase(Database.DatabaseName));

@@ -36,6 +36,13 @@ namespace Alvolia.Tests
             Assert.Equal("8", report.TotalSum);
             Assert.False(report.NothingScanned);
             Assert.InRange(report.LastScanDate, DateTime.Now.AddMinutes(-1), DateTime.Now);
+            Assert.False(report.NothingFound);
+
+            Directory.Delete(TestEnvironment.ChromeUserData, true);
+            engine.BrowserHistoryScanners[0].Scan(new CancellationTokenSource());
+            engine.CookieScanners[0].Scan(new CancellationTokenSource());
+            new ScanReport(path).Save(engine);
+            Assert.True(new ScanReport(path).NothingFound);
         }
 
         [Fact]
