@@ -212,9 +212,9 @@ namespace Alvolia
                 if (loginsScanner == null)
                     return;
 
-                foreach (Login la in loginsScanner.Logins)
+                foreach (Login login in loginsScanner.Logins)
                 {
-                    la.Checked = false;//clear out for analises of scanner
+                    login.Checked = false;//clear out for analises of scanner
                 }
             }
             catch (Exception)
@@ -408,14 +408,11 @@ namespace Alvolia
                             // catch below.
                             formatter.Binder = new AllowedTypesBinder(typeof(List<LocalRecords>), typeof(LocalRecords), typeof(LocalRecords[]));
                             fStream.Position = 0;
-                            foreach (LocalRecords var in (List<LocalRecords>)formatter.Deserialize(readStream))
+                            foreach (LocalRecords record in (List<LocalRecords>)formatter.Deserialize(readStream))
                             {
-                                var title = var.Title;
-                                var value = var.Value;
-
                                 // Each record is rebuilt from its title and value alone, so only
                                 // those two fields reach the cached list.
-                                LocalRecords rec = new LocalRecords(title, value);
+                                LocalRecords rec = new LocalRecords(record.Title, record.Value);
 
                                 switch (type)
                                 {
@@ -479,7 +476,7 @@ namespace Alvolia
             }
         }
 
-        private static void SaveToFile(ScannerType type, List<LocalRecords> recordses)
+        private static void SaveToFile(ScannerType type, List<LocalRecords> records)
         {
             try
             {
@@ -494,10 +491,10 @@ namespace Alvolia
 
                 using (Stream fStream = File.Open(path, FileMode.Create))
                 {
-                    using (CryptoStream readStream = new CryptoStream(fStream, cryptic.CreateEncryptor(cryptic.Key, cryptic.IV), CryptoStreamMode.Write))
+                    using (CryptoStream writeStream = new CryptoStream(fStream, cryptic.CreateEncryptor(cryptic.Key, cryptic.IV), CryptoStreamMode.Write))
                     {
                         BinaryFormatter formatter = new BinaryFormatter();
-                        formatter.Serialize(readStream, recordses);
+                        formatter.Serialize(writeStream, records);
                     }
                 }
             }
