@@ -84,7 +84,6 @@ namespace Alvolia
         public override bool StopAnalyze()
         {
             _internalTokenSource?.Cancel();
-            _ = _internalToken.IsCancellationRequested;
             return true;
         }
 

@@ -91,7 +91,6 @@ namespace Alvolia
         public override bool StopAnalyze()
         {
             _internalTokenSource?.Cancel();
-            _ = _internalToken.IsCancellationRequested;
             return true;
         }
 
@@ -250,7 +249,6 @@ namespace Alvolia
         public override bool StopAnalyze()
         {
             _internalTokenSource?.Cancel();
-            _ = _internalToken.IsCancellationRequested;
             return true;
         }
 

@@ -89,11 +89,11 @@ namespace Alvolia
             Profiles.Remove(profile);
         }
 
-        protected virtual bool OnProfileFound(BrowserProfile cookie)
+        protected virtual bool OnProfileFound(BrowserProfile profile)
         {
             // With no subscriber the profile is accepted; otherwise the handler's answer goes back
             // to the browser.
-            return ProfileFound == null || ProfileFound(this, cookie);
+            return ProfileFound == null || ProfileFound(this, profile);
         }
 
         #region getters
