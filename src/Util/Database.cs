@@ -264,7 +264,7 @@ namespace Util
                     using (FileStream fs = new FileStream(pathToFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         byte[] header = new byte[16];
-                        for (int n = 0; n < 16; n++)
+                        for (int n = 0; n < header.Length; n++)
                         {
                             header[n] = (byte) fs.ReadByte();
                         }
@@ -296,10 +296,10 @@ namespace Util
                 m_dbConnection.Open();
 
                 DateTime dateOfInsert = DateTime.Now;
-                SQLiteCommand dbReader = new SQLiteCommand(String.Format("select name, counter, date from tracking where date = '{0}'", dateOfInsert.ToString(format)), m_dbConnection);
+                SQLiteCommand selectCommand = new SQLiteCommand(String.Format("select name, counter, date from tracking where date = '{0}'", dateOfInsert.ToString(format)), m_dbConnection);
 
                 dictTrackingData.Clear();
-                using (var reader = dbReader.ExecuteReader())
+                using (var reader = selectCommand.ExecuteReader())
                 {
                     while (reader.Read())
                     {
@@ -354,10 +354,10 @@ namespace Util
             try
             {
                 m_dbConnection.Open();
-                SQLiteCommand dbReader = new SQLiteCommand(String.Format("select date, counter from tracking"), m_dbConnection);
+                SQLiteCommand selectCommand = new SQLiteCommand("select date, counter from tracking", m_dbConnection);
 
                 dictTrackingData.Clear();
-                using (var reader = dbReader.ExecuteReader())
+                using (var reader = selectCommand.ExecuteReader())
                 {
                     while (reader.Read())
                     {
