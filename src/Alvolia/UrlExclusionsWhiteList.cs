@@ -68,8 +68,7 @@ namespace Alvolia
                     formatter.Binder = new AllowedTypesBinder(typeof(List<UrlExt>), typeof(UrlExt), typeof(UrlExt[]));
                     // The binary form is returned as stored, without the lowercasing and duplicate
                     // removal that the text path applies.
-                    var urls = (List<UrlExt>)formatter.Deserialize(fs);
-                    return urls;
+                    return (List<UrlExt>)formatter.Deserialize(fs);
                 }
             }
             catch (Exception)
@@ -78,7 +77,7 @@ namespace Alvolia
                 // form. An IOException such as a locked file is retried every 200 ms; the counter
                 // allows 11 failed attempts, about 2.2 seconds, before logging and returning what
                 // was read.
-                var iSinceLock = 10;
+                var retriesLeft = 10;
                 while (true)
                 {
                     try
@@ -125,7 +124,7 @@ namespace Alvolia
                     {
                         Thread.Sleep(200);
 
-                        if (--iSinceLock < 0)
+                        if (--retriesLeft < 0)
                         {
                             Logger.Write($"{nameof(UrlExclusionsWhiteList)}.{nameof(Load)}(): ", ex.ToString());
                             break;

@@ -25,7 +25,7 @@ namespace Alvolia
 
             // Each IOException waits 200 ms and retries; the 11th failure is logged and the save
             // is abandoned, so IO errors never leave this method.
-            var iSinceLock = 10;
+            var retriesLeft = 10;
             while (true)
             {
                 try
@@ -51,7 +51,7 @@ namespace Alvolia
                 {
                     Thread.Sleep(200);
 
-                    if (--iSinceLock < 0)
+                    if (--retriesLeft < 0)
                     {
                         Logger.Write($"{nameof(UrlManager)}.{nameof(Save)}(): ", ex.ToString());
                         break;
@@ -69,7 +69,7 @@ namespace Alvolia
             if (!File.Exists(path))
                 return res;
 
-            var iSinceLock = 10;
+            var retriesLeft = 10;
             while (true)
             {
                 try
@@ -114,7 +114,7 @@ namespace Alvolia
                 {
                     Thread.Sleep(200);
 
-                    if (--iSinceLock < 0)
+                    if (--retriesLeft < 0)
                     {
                         Logger.Write($"{nameof(UrlManager)}.{nameof(Load)}(): ", ex.ToString());
                         break;
